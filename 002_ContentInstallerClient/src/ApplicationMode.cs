@@ -1,0 +1,7 @@
+namespace ContentInstallerClient
+{
+    /// <summary>
+    /// Normal is rejected at start-up; only DependencyChecker and SingleInstall reach a view.
+    /// </summary>
+    public enum ApplicationMode { Normal, DependencyChecker, SingleInstall }
+}
