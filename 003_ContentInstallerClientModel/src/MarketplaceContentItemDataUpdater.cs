@@ -1,8 +1,6 @@
 namespace ContentInstallerClient.Model
 {
 	using System;
-	using System.Collections.Generic;
-	using System.Linq;
 	using ContentInstallerClient.Services;
 
 	/// <summary>
@@ -22,25 +20,9 @@ namespace ContentInstallerClient.Model
 			this.marketplaceService = marketplaceService;
 		}
 
-		protected override void DoExecution(IEnumerable<ContentItem> items)
+		protected override void ProcessItem(ContentItem item)
 		{
-			if (items == null)
-			{
-				throw new ArgumentNullException("items");
-			}
-
-			var itemList = items.ToList();
-			this.RaiseProgressChanged(0);
-			for (int i = 0; i < itemList.Count; i++)
-			{
-				this.RaiseItemProgressChanged(itemList[i], 0);
-				ContentItemTranslator.FromMarketplace(this.marketplaceService.GetContent(itemList[i].Id), itemList[i]);
-				this.RaiseItemProgressChanged(itemList[i], 100);
-				this.RaiseItemCompleted(itemList[i]);
-				this.RaiseProgressChanged(i + 1, itemList.Count);
-			}
-
-			this.RaiseCompleted();
+			ContentItemTranslator.FromMarketplace(this.marketplaceService.GetContent(item.Id), item);
 		}
 	}
 }

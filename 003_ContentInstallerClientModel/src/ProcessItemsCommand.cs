@@ -3,10 +3,12 @@ namespace ContentInstallerClient.Model
 	using System;
 	using System.Collections.Generic;
 	using System.ComponentModel;
+	using System.Linq;
 
 	/// <summary>
-	/// Base of the commands: Execute hands the items to DoExecution, which a command overrides
-	/// unless it overrides Execute itself, and the Raise methods report to the listeners.
+	/// Base of the commands: Execute hands the items to DoExecution, which processes each through
+	/// ProcessItem; a command overrides whichever fits, and the Raise methods report to the
+	/// listeners.
 	/// </summary>
 	public abstract class ProcessItemsCommand<TItem> : IProcessItemsCommand<TItem>
 	{
@@ -28,7 +30,32 @@ namespace ContentInstallerClient.Model
 			this.DoExecution(items);
 		}
 
+		/// <summary>
+		/// Processes the items one after another, reporting each item from 0 to 100 and the
+		/// overall progress, then completes.
+		/// </summary>
 		protected virtual void DoExecution(IEnumerable<TItem> items)
+		{
+			if (items == null)
+			{
+				throw new ArgumentNullException("items");
+			}
+
+			var itemList = items.ToList();
+			this.RaiseProgressChanged(0);
+			for (int i = 0; i < itemList.Count; i++)
+			{
+				this.RaiseItemProgressChanged(itemList[i], 0);
+				this.ProcessItem(itemList[i]);
+				this.RaiseItemProgressChanged(itemList[i], 100);
+				this.RaiseItemCompleted(itemList[i]);
+				this.RaiseProgressChanged(i + 1, itemList.Count);
+			}
+
+			this.RaiseCompleted();
+		}
+
+		protected virtual void ProcessItem(TItem item)
 		{
 		}
 

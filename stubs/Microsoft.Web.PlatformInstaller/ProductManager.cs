@@ -18,7 +18,12 @@ namespace Microsoft.Web.PlatformInstaller
         {
             foreach (var element in XDocument.Load(productList.ToString()).Root.Elements("product"))
             {
-                var product = new Product((string)element.Attribute("id"), (bool?)element.Attribute("installed") ?? false);
+                var product = new Product((string)element.Attribute("id"), (bool?)element.Attribute("installed") ?? false)
+                {
+                    Title = (string)element.Attribute("title"),
+                    Summary = (string)element.Attribute("summary"),
+                    Link = (string)element.Attribute("link"),
+                };
                 this.products[product.ProductId] = product;
             }
         }
@@ -35,7 +40,7 @@ namespace Microsoft.Web.PlatformInstaller
 
     public class Product
     {
-        private readonly bool installed;
+        private bool installed;
 
         public Product(string productId, bool installed)
         {
@@ -45,9 +50,23 @@ namespace Microsoft.Web.PlatformInstaller
 
         public string ProductId { get; private set; }
 
+        public string Title { get; set; }
+
+        public string Summary { get; set; }
+
+        public string Link { get; set; }
+
         public bool IsInstalled(bool reevaluate)
         {
             return this.installed;
+        }
+
+        /// <summary>
+        /// Marks the product installed in the loaded list; nothing else is installed.
+        /// </summary>
+        public void Install()
+        {
+            this.installed = true;
         }
     }
 }
