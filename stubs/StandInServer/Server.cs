@@ -82,6 +82,10 @@ namespace StandInServer
                 {
                     this.AnswerMarketplace(context, Uri.UnescapeDataString(path.Substring("/marketplace/".Length)));
                 }
+                else if (path.StartsWith("/telemetry/", StringComparison.Ordinal) && context.Request.HttpMethod == "POST")
+                {
+                    this.AppendTelemetry(context.Request);
+                }
                 else if (path.StartsWith("/files/", StringComparison.Ordinal))
                 {
                     string file = Path.GetFullPath(Path.Combine(this.dataFolder, Uri.UnescapeDataString(path.Substring("/files/".Length))));
@@ -126,6 +130,26 @@ namespace StandInServer
             context.Response.ContentType = answer.Item1 == 200 ? "application/atom+xml;charset=utf-8" : "application/xml;charset=utf-8";
             context.Response.AddHeader("DataServiceVersion", "1.0;");
             Write(context.Response, Encoding.UTF8.GetBytes(answer.Item2.Declaration + answer.Item2.ToString(System.Xml.Linq.SaveOptions.DisableFormatting)));
+        }
+
+        /// <summary>
+        /// Appends a posted entry to telemetry.log as one line: application, category, entry type
+        /// and message, separated by tabs, line breaks written as \n.
+        /// </summary>
+        private void AppendTelemetry(HttpListenerRequest request)
+        {
+            string body;
+            using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+            {
+                body = reader.ReadToEnd();
+            }
+
+            var fields = body.Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => Uri.UnescapeDataString(p[1].Replace('+', ' ')).Replace("\r", string.Empty).Replace("\n", "\\n"));
+            string line = string.Join("\t", new[] { "application", "category", "entryType", "message" }.Select(f => fields.ContainsKey(f) ? fields[f] : string.Empty));
+            lock (this.listener)
+            {
+                File.AppendAllText(Path.Combine(this.dataFolder, "telemetry.log"), line + Environment.NewLine);
+            }
         }
 
         private static void Write(HttpListenerResponse response, byte[] body)
