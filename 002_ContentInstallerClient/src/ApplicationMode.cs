@@ -3,5 +3,5 @@ namespace ContentInstallerClient
     /// <summary>
     /// Normal is rejected at start-up; only DependencyChecker and SingleInstall reach a view.
     /// </summary>
-    public enum ApplicationMode { Normal, DependencyChecker, SingleInstall }
+    public enum ApplicationMode { None, Normal, DependencyChecker, SingleInstall }
 }

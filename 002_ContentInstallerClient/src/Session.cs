@@ -42,7 +42,7 @@ namespace ContentInstallerClient
 
         #endregion Constructors 
 
-        #region Properties (12) 
+        #region Properties (14) 
 
         /// <summary>
         /// Gets the current session.
@@ -63,6 +63,16 @@ namespace ContentInstallerClient
         /// Gets the content id to install in single mode.
         /// </summary>
         public string SingleInstallContentId { get; private set; }
+
+        /// <summary>
+        /// Gets the content group id to install in single mode.
+        /// </summary>
+        public string SingleInstallContentGroupId { get; private set; }
+
+        /// <summary>
+        /// Gets the marketplace service.
+        /// </summary>
+        public IMarketplaceService MarketplaceService { get; private set; }
 
         /// <summary>
         /// Gets an instance of a class that can retrieve content item data.
@@ -131,6 +141,7 @@ namespace ContentInstallerClient
 
                 this.dependencyFileLocation = options.DependencyFileLocation;
                 this.SingleInstallContentId = options.SingleInstallContentId;
+                this.SingleInstallContentGroupId = options.SingleInstallContentGroupId;
 
                 // CommandLineArgs already checks the arguments each mode requires. A missing mode
                 // can only be caught here.
@@ -220,6 +231,7 @@ namespace ContentInstallerClient
             var serviceUrl = new Uri(Settings.Default.MarketplaceServiceUrl);
             var marketplaceService = new MarketplaceService(serviceUrl);
 
+            this.MarketplaceService = marketplaceService;
             this.ContentItemDataUpdater = new MarketplaceContentItemDataUpdater(marketplaceService);
             this.ContentItemInstaller = new ContentItemInstaller();
         }

@@ -2,6 +2,7 @@ namespace ContentInstallerClient.Controls
 {
     using System;
     using System.ComponentModel;
+    using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
@@ -18,6 +19,7 @@ namespace ContentInstallerClient.Controls
         private bool isApplicationReady = false;
         private ViewName viewName;
         private ContentItem singleInstallContentItem;
+        private ContentItem[] singleInstallContentItems;
         public static readonly DependencyProperty ViewProperty = DependencyProperty.Register(
             "View", 
             typeof(Control), 
@@ -156,13 +158,26 @@ namespace ContentInstallerClient.Controls
 
                     case ApplicationMode.SingleInstall:
                         {
-                            // The item is filled in by the updater and placed in the session cart
-                            // before the shop view is built. The shop control then clears that
-                            // cart and refills it from its own source.
-                            this.singleInstallContentItem = new ContentItem(Session.Current.SingleInstallContentId);
-                            this.singleInstallContentItem.DownloadUri = new Uri("https://downloads.example/marketplace/DEMO_AdventureWorksRacingCommunityDemo.zip");
-                            Session.Current.ContentItemDataUpdater.Execute(this.singleInstallContentItem);
-                            Session.Current.ShoppingCart.Add(this.singleInstallContentItem);
+                            // The items, a group's contents or the one item filled in by the
+                            // updater, are placed in the session cart before the shop view is
+                            // built. The shop control then clears that cart and refills it from
+                            // its own source.
+                            if (!string.IsNullOrEmpty(Session.Current.SingleInstallContentGroupId))
+                            {
+                                this.singleInstallContentItems = Session.Current.MarketplaceService.GetContentGroup(Session.Current.SingleInstallContentGroupId).Contents.Select(ContentItemTranslator.FromMarketplace).ToArray();
+                            }
+                            else
+                            {
+                                this.singleInstallContentItem = new ContentItem(Session.Current.SingleInstallContentId);
+                                this.singleInstallContentItem.DownloadUri = new Uri("https://downloads.example/marketplace/DEMO_AdventureWorksRacingCommunityDemo.zip");
+                                Session.Current.ContentItemDataUpdater.Execute(this.singleInstallContentItem);
+                                this.singleInstallContentItems = new ContentItem[] { this.singleInstallContentItem };
+                            }
+
+                            foreach (ContentItem contentItem in this.singleInstallContentItems)
+                            {
+                                Session.Current.ShoppingCart.Add(contentItem);
+                            }
 
                             this.viewName = ViewName.SingleInstallMode_SingleInstallShop;
                             break;
@@ -230,7 +245,7 @@ namespace ContentInstallerClient.Controls
                     {
                         SingleInstallShopControl singleInstallShopControl = new SingleInstallShopControl();
                         singleInstallShopControl.ShoppingCart = Session.Current.ShoppingCart;
-                        singleInstallShopControl.ContentItemsSource = new ContentItem[] { this.singleInstallContentItem };
+                        singleInstallShopControl.ContentItemsSource = this.singleInstallContentItems;
 
                         this.View = singleInstallShopControl;
                         break;
