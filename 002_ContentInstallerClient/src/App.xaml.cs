@@ -15,7 +15,7 @@ namespace ContentInstallerClient
             try
             {
                 Session.Current.Initialize(e.Args);
-                this.StartupUri = new Uri("MainWindow.xaml", UriKind.Relative);
+                this.StartupUri = new Uri("pack://application:,,,/MainWindow.xaml");
             }
             catch (CommandLineArgumentException ex)
             {

@@ -81,6 +81,21 @@ namespace ContentInstallerClient.Controls
 
         private void ExploreContentItem_Executed(object sender, ExecutedRoutedEventArgs e)
         {
+            try
+            {
+                var contentItem = e.Parameter as ContentItem;
+                if (contentItem != null && !string.IsNullOrEmpty(contentItem.InstalledLocation))
+                {
+                    // Opens the item's own folder, as ExploreInstallLocation opens the install
+                    // folder.
+                    Process.Start(new ProcessStartInfo() { FileName = contentItem.InstalledLocation });
+                }
+            }
+            catch (Exception)
+            {
+                MessageBox.Show(Properties.Resources.ExploreInstallLocationErrorMessage,
+                    Properties.Resources.ApplicationName, MessageBoxButton.OK);
+            }
         }
 
         private void ExploreInstallLocation_CanExecute(object sender, CanExecuteRoutedEventArgs e)
