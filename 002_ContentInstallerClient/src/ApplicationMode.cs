@@ -1,7 +1,8 @@
 namespace ContentInstallerClient
 {
     /// <summary>
-    /// Normal is rejected at start-up; only DependencyChecker and SingleInstall reach a view.
+    /// None means that no /mode: was given. Normal is rejected at start-up; only DependencyChecker
+    /// and SingleInstall reach a view.
     /// </summary>
     public enum ApplicationMode { None, Normal, DependencyChecker, SingleInstall }
 }

@@ -113,10 +113,11 @@ namespace StandInServer
 
                 if (set == null) return NotFound("Resource not found.");
 
-                var writer = new Writer(this, baseUri, root, ParseExpand(Option(options, "$expand")));
+                var writer = new Writer(this, baseUri, root);
+                var expand = ParseExpand(Option(options, "$expand"));
                 if (single != null)
                 {
-                    return Root(writer.Entry(single, set, writer.Expand), baseUri);
+                    return Root(writer.Entry(single, set, expand), baseUri);
                 }
 
                 string filterText = Option(options, "$filter");
@@ -148,7 +149,7 @@ namespace StandInServer
                 string top = Option(options, "$top");
                 if (top != null) items = items.Take(int.Parse(top, CultureInfo.InvariantCulture));
 
-                return Root(writer.Feed(items.ToList(), set, selfPath, writer.Expand), baseUri);
+                return Root(writer.Feed(items.ToList(), set, selfPath, expand), baseUri);
             }
             catch (FormatException e)
             {
@@ -280,15 +281,12 @@ namespace StandInServer
             private readonly string baseUri;
             private readonly Uri root;
 
-            public Writer(Marketplace marketplace, string baseUri, string root, Dictionary<string, object> expand)
+            public Writer(Marketplace marketplace, string baseUri, string root)
             {
                 this.marketplace = marketplace;
                 this.baseUri = baseUri;
                 this.root = new Uri(root);
-                this.Expand = expand;
             }
-
-            public Dictionary<string, object> Expand { get; private set; }
 
             public XElement Feed(IEnumerable<XElement> items, string set, string selfPath, Dictionary<string, object> expand)
             {
