@@ -69,11 +69,6 @@ namespace ContentInstallerClient.Model
 				where !o.IsInstalled
 				select o;
 
-			foreach (ContentItem item in itemsToInstall)
-			{
-				this.DownloadAsync(item);
-			}
-
 			// The check runs every 10 seconds against a 15 second limit, so a stall is reported
 			// about 15 to 25 seconds after the last progress event.
 			this.timeOutTimer = new DispatcherTimer(DispatcherPriority.Normal) { Interval = TimeSpan.FromSeconds(10) };
@@ -93,6 +88,12 @@ namespace ContentInstallerClient.Model
 				};
 
 			this.timeOutTimer.Start();
+
+			// The downloads start after the timer exists, since the last one to complete stops it.
+			foreach (ContentItem item in itemsToInstall)
+			{
+				this.DownloadAsync(item);
+			}
 		}
 
 		protected virtual void Dispose(bool disposing)
