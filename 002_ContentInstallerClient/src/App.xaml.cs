@@ -2,7 +2,6 @@ namespace ContentInstallerClient
 {
     using System;
     using System.Windows;
-    using ContentInstallerClient.Properties;
 
     public partial class App : Application
     {
