@@ -81,9 +81,8 @@ namespace ContentInstallerClient.Services
                 foreach (var contentType in contentTypes)
                 {
                     // The plural "s" added above is removed again to get back the server's type
-                    // key, e.g. "Templates" becomes "Template". This name is not escaped, so a
-                    // quote in it would break the URL.
-                    string urlWithFilter = string.Format("ContentTypes('{0}')/Contents", contentType.Name.Substring(0, contentType.Name.Length - 1));
+                    // key, e.g. "Templates" becomes "Template".
+                    string urlWithFilter = string.Format("ContentTypes('{0}')/Contents", EscapeLiteral(contentType.Name.Substring(0, contentType.Name.Length - 1)));
                     DataServiceQuery<Content> request = context.CreateQuery<Content>(urlWithFilter).Expand("ContentType, LatestVersion/Dependencies");
                     // The key pairs the plural name with its description. A missing description is
                     // replaced by a generated sentence, so the value is never null.
@@ -118,9 +117,7 @@ namespace ContentInstallerClient.Services
                 IDictionary<KeyValuePair<string, string>, bool> result = new Dictionary<KeyValuePair<string, string>, bool>();
                 foreach (var technology in technologies)
                 {
-                    // The technology name goes into the path without escaping, unlike in
-                    // GetContentByTechnology.
-                    string urlWithFilter = string.Format("Technologies('{0}')/Contents", technology.Name);
+                    string urlWithFilter = string.Format("Technologies('{0}')/Contents", EscapeLiteral(technology.Name));
                     DataServiceQuery<Content> request = context.CreateQuery<Content>(urlWithFilter).Expand("ContentType, LatestVersion/Dependencies");
                     KeyValuePair<string, string> pair = new KeyValuePair<string, string>(technology.Name, technology.Description ?? string.Format("There is not description for {0} Technology", technology.Name));
                     // The result is true when the technology has at least one content item; only

@@ -19,7 +19,7 @@ namespace ContentInstallerClient.Tests
         [Fact]
         public void GetTechnologyNames_ListsEveryTechnology()
         {
-            Assert.Equal(new[] { "ASP.NET", "Silverlight", "WCF" }, this.service.GetTechnologyNames());
+            Assert.Equal(new[] { "ASP.NET", "Silverlight", "WCF", "Node's" }, this.service.GetTechnologyNames());
         }
 
         [Fact]
@@ -45,6 +45,7 @@ namespace ContentInstallerClient.Tests
                     { new KeyValuePair<string, string>("ASP.NET", "Web applications."), true },
                     { new KeyValuePair<string, string>("Silverlight", "There is not description for Silverlight Technology"), true },
                     { new KeyValuePair<string, string>("WCF", "Services."), false },
+                    { new KeyValuePair<string, string>("Node's", "Server-side JavaScript."), true },
                 },
                 this.service.GetTechnologiesVisualization());
         }
