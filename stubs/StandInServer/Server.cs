@@ -117,15 +117,7 @@ namespace StandInServer
 
         private void AnswerMarketplace(HttpListenerContext context, string path)
         {
-            var options = new Dictionary<string, string>();
-            foreach (var pair in context.Request.Url.Query.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                int equals = pair.IndexOf('=');
-                string name = Uri.UnescapeDataString(equals < 0 ? pair : pair.Substring(0, equals));
-                options[name] = equals < 0 ? string.Empty : Uri.UnescapeDataString(pair.Substring(equals + 1).Replace('+', ' '));
-            }
-
-            var answer = this.marketplace.Answer(path, options, this.prefix + "marketplace/", this.prefix);
+            var answer = this.marketplace.Answer(path, ParseFields(context.Request.Url.Query.TrimStart('?')), this.prefix + "marketplace/", this.prefix);
             context.Response.StatusCode = answer.Item1;
             context.Response.ContentType = answer.Item1 == 200 ? "application/atom+xml;charset=utf-8" : "application/xml;charset=utf-8";
             context.Response.AddHeader("DataServiceVersion", "1.0;");
@@ -144,12 +136,28 @@ namespace StandInServer
                 body = reader.ReadToEnd();
             }
 
-            var fields = body.Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => Uri.UnescapeDataString(p[1].Replace('+', ' ')).Replace("\r", string.Empty).Replace("\n", "\\n"));
-            string line = string.Join("\t", new[] { "application", "category", "entryType", "message" }.Select(f => fields.ContainsKey(f) ? fields[f] : string.Empty));
+            var fields = ParseFields(body);
+            string line = string.Join("\t", new[] { "application", "category", "entryType", "message" }.Select(f => fields.ContainsKey(f) ? fields[f].Replace("\r", string.Empty).Replace("\n", "\\n") : string.Empty));
             lock (this.listener)
             {
                 File.AppendAllText(Path.Combine(this.dataFolder, "telemetry.log"), line + Environment.NewLine);
             }
+        }
+
+        /// <summary>
+        /// The fields of a query string or form body: name=value pairs separated by &amp;.
+        /// </summary>
+        private static Dictionary<string, string> ParseFields(string text)
+        {
+            var fields = new Dictionary<string, string>();
+            foreach (var pair in text.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int equals = pair.IndexOf('=');
+                string name = Uri.UnescapeDataString(equals < 0 ? pair : pair.Substring(0, equals));
+                fields[name] = equals < 0 ? string.Empty : Uri.UnescapeDataString(pair.Substring(equals + 1).Replace('+', ' '));
+            }
+
+            return fields;
         }
 
         private static void Write(HttpListenerResponse response, byte[] body)
