@@ -69,6 +69,13 @@ namespace ContentInstallerClient.Model
 				where !o.IsInstalled
 				select o;
 
+			// With nothing to download no item completes, so the install completes here.
+			if (!itemsToInstall.Any())
+			{
+				this.RaiseCompleted();
+				return;
+			}
+
 			// The check runs every 10 seconds against a 15 second limit, so a stall is reported
 			// about 15 to 25 seconds after the last progress event.
 			this.timeOutTimer = new DispatcherTimer(DispatcherPriority.Normal) { Interval = TimeSpan.FromSeconds(10) };
@@ -158,7 +165,7 @@ namespace ContentInstallerClient.Model
 		{
 			var itemCount = items.Count();
 			// Already-installed items count as completed from the start. If every item is already
-			// installed, no download runs and nothing here raises Completed.
+			// installed, no download runs and DoExecution raises Completed itself.
 			var itemsCompleted = items.Count(o => o.IsInstalled);
 
 			this.ItemCompleted +=
@@ -250,15 +257,18 @@ namespace ContentInstallerClient.Model
 							finally
 							{
 								this.downloadsControl.Release();
+								// The package is not needed once it is unzipped, failed or cancelled.
+								File.Delete(item.TemporaryDownloadLocation);
 							}
 						};
 
 					client.DownloadFileAsync(item.DownloadUri, item.TemporaryDownloadLocation);
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
 				this.downloadsControl.Release();
+				this.OnAsyncError(ex);
 			}
 		}
 
@@ -313,7 +323,7 @@ namespace ContentInstallerClient.Model
 					// existing n is used, so earlier installs are never overwritten.
 					if (Directory.Exists(zipSubDirectory))
 					{
-						Regex zipSubDirectoryRegex = new Regex(extractSubDirectory + @"\s\((\d+)\)$");
+						Regex zipSubDirectoryRegex = new Regex(Regex.Escape(Path.GetFileName(zipSubDirectory)) + @"\s\((\d+)\)$");
 						var versionInts =
 							from d in Directory.GetDirectories(extractDestination)
 							where zipSubDirectoryRegex.Match(d).Success
@@ -387,7 +397,7 @@ namespace ContentInstallerClient.Model
 		private void OnAsyncError(Exception ex)
 		{
 			// The check is repeated inside the lock, so concurrent failures raise Completed only
-			// once, with the first exception.
+			// once, with the first exception. The timeout timer stops, so no timeout follows.
 			if (!this.hadAsyncError)
 			{
 				lock (this.asyncErrorSyncLock)
@@ -395,6 +405,7 @@ namespace ContentInstallerClient.Model
 					if (!this.hadAsyncError)
 					{
 						this.hadAsyncError = true;
+						this.timeOutTimer.Stop();
 						this.RaiseCompleted(ex);
 					}
 				}

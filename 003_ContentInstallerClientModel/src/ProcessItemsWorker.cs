@@ -267,7 +267,7 @@ namespace ContentInstallerClient.Model
 		{
 			if (this.dispatcher.CheckAccess())
 			{
-				this.CopyValuesTo(source, destination);
+				this.CopyProgressTo(source, destination);
 			}
 			else
 			{

@@ -5,7 +5,9 @@ namespace ContentInstallerClient.Tests
     using System.ComponentModel;
     using System.IO;
     using System.Linq;
+    using System.Net;
     using System.Threading;
+    using System.Windows.Threading;
     using ContentInstallerClient.Model;
     using ContentInstallerClient.Services;
     using Ionic.Zip;
@@ -79,12 +81,20 @@ namespace ContentInstallerClient.Tests
             Assert.Null(this.Install(new[] { second }).Error);
             Assert.Equal(Path.Combine(this.installLocation, "Templates", "Blog (1)"), second.InstalledLocation);
 
+            // The numbering follows the folder name, with its white space dropped and its
+            // parentheses taken as they are.
+            var spaced = Enumerable.Range(0, 3).Select(i => new ContentItem("TEMPLATE_My Blog (2)") { ContentType = new FilterItem { Name = "Template" }, DownloadUri = this.fixture.Url("files/TEMPLATE_Blog.zip") }).ToList();
+            Assert.All(spaced, item => Assert.Null(this.Install(new[] { item }).Error));
+            Assert.Equal(Path.Combine(this.installLocation, "Templates", "MyBlog(2) (2)"), spaced[2].InstalledLocation);
+
             // An item already installed is not downloaded: its package doesn't exist.
             var installed = new ContentItem("TEMPLATE_Gone") { ContentType = new FilterItem { Name = "Template" }, DownloadUri = this.fixture.Url("files/TEMPLATE_Gone.zip"), IsInstalled = true };
             var shop = this.FromMarketplace("TEMPLATE_Shop");
             Assert.Null(this.Install(new[] { installed, shop }).Error);
             Assert.True(shop.IsInstalled);
             Assert.Null(installed.InstalledLocation);
+            // With every item installed, the install completes at once.
+            Assert.Null(this.Install(new[] { installed }).Error);
 
             // A package with an entry outside its folder writes nothing.
             string evilPackage = Path.Combine(this.fixture.Server.DataFolder, "TEMPLATE_Evil.zip");
@@ -104,6 +114,30 @@ namespace ContentInstallerClient.Tests
             // A missing install location throws.
             var installer = new ContentItemInstaller { InstallLocation = Path.Combine(this.installLocation, "missing") };
             Assert.Throws<InvalidOperationException>(() => installer.Execute(this.FromMarketplace("TEMPLATE_Shop")));
+        }
+
+        [Fact]
+        public void ContentItemInstaller_ReportsAFailedDownloadOnceWhileItsDispatcherRuns()
+        {
+            // The timeout timer ticks only on a running dispatcher: after an error it must not
+            // report a timeout as well.
+            var errors = new List<Exception>();
+            var missing = new ContentItem("TEMPLATE_Missing") { ContentType = new FilterItem { Name = "Template" }, DownloadUri = this.fixture.Url("files/TEMPLATE_Missing.zip") };
+            var thread = new Thread(() =>
+            {
+                var installer = new ContentItemInstaller { InstallLocation = this.installLocation };
+                installer.Completed += (s, e) => errors.Add(e.Error);
+                installer.Execute(missing);
+                var frame = new DispatcherFrame();
+                var end = new DispatcherTimer { Interval = TimeSpan.FromSeconds(22) };
+                end.Tick += (s, e) => frame.Continue = false;
+                end.Start();
+                Dispatcher.PushFrame(frame);
+            });
+            thread.Start();
+            thread.Join();
+
+            Assert.IsType<WebException>(Assert.Single(errors));
         }
 
         [Fact]

@@ -481,12 +481,13 @@ namespace ContentInstallerClient.Controls
         }
 
         /// <summary>
-        /// Loaded can fire more than once, for example on re-parenting. Each time it creates new
-        /// workers and starts a fresh data update, which then chains into a check.
+        /// Loaded can fire more than once, for example on re-parenting. The workers are created
+        /// once; each time a fresh data update, which then chains into a check, starts unless an
+        /// operation is still running.
         /// </summary>
         private void InstallDependenciesControl_Loaded(object sender, RoutedEventArgs e)
         {
-            if (!DesignerProperties.GetIsInDesignMode(this))
+            if (!DesignerProperties.GetIsInDesignMode(this) && this.dependencyDataUpdater == null)
             {
                 this.dependencyDataUpdater = new DependencyWorker(Session.Current.DependencyDataUpdater);
                 this.dependencyDataUpdater.Started += DependencyDataUpdater_Started;
@@ -499,9 +500,10 @@ namespace ContentInstallerClient.Controls
                 this.dependencyInstaller = new DependencyWorker(Session.Current.DependencyInstaller);
                 this.dependencyInstaller.Started += DependencyInstaller_Started;
                 this.dependencyInstaller.Completed += DependencyInstaller_Completed;
-
-                TryExecuteUpdateDependenciesData();
             }
+
+            // In design mode there are no workers, so nothing starts.
+            TryExecuteUpdateDependenciesData();
         }
     }
 }
