@@ -62,7 +62,7 @@ namespace ContentInstallerClient.Services
         }
 
         /// <summary>
-        /// Returns the entire list of available direct children of the content item type and the ggounp type for each one.
+        /// Returns the entire list of available direct children of the content item type and the group type for each one.
         /// </summary>
         /// <returns>Returns a directory of content type name and a bool to describe the availability of content in the marketplace.</returns>
         public IDictionary<KeyValuePair<string, string>, bool> GetContentTypesVisualization()

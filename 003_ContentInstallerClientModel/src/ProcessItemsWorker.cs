@@ -32,7 +32,7 @@ namespace ContentInstallerClient.Model
 
 			this.command = command;
 			this.command.ItemProgressChanged += this.Command_ItemProgressChanged;
-			this.command.ItemCompleted += this.Command_ItemProcessed;
+			this.command.ItemCompleted += this.Command_ItemCompleted;
 			this.command.ProgressChanged += this.Command_ProgressChanged;
 			this.command.Completed += this.Command_Completed;
 
@@ -138,15 +138,15 @@ namespace ContentInstallerClient.Model
 				// Events are keyed by clone, so only items from the current run are mapped back to
 				// the foreground.
 				this.backgroundToForegroundItemMap = new Dictionary<TItem, TItem>();
-				List<TItem> backUpItems = new List<TItem>();
+				List<TItem> backgroundItems = new List<TItem>();
 				foreach (var item in items)
 				{
-					var backUpItem = this.CloneItem(item);
-					backUpItems.Add(backUpItem);
-					this.backgroundToForegroundItemMap.Add(backUpItem, item);
+					var backgroundItem = this.CloneItem(item);
+					backgroundItems.Add(backgroundItem);
+					this.backgroundToForegroundItemMap.Add(backgroundItem, item);
 				}
 
-				this.command.Execute(backUpItems);
+				this.command.Execute(backgroundItems);
 
 				TimeSpan executeDuration = DateTime.Now - executeStartTime;
 				if (executeDuration < minimumDuration)
@@ -184,7 +184,7 @@ namespace ContentInstallerClient.Model
 			this.DispatchRaiseItemProgressChanged(destination, e.Progress);
 		}
 
-		private void Command_ItemProcessed(object sender, ItemEventArgs<TItem> e)
+		private void Command_ItemCompleted(object sender, ItemEventArgs<TItem> e)
 		{
 			var source = e.Item;
 			if (this.backgroundToForegroundItemMap == null || !this.backgroundToForegroundItemMap.ContainsKey(source))

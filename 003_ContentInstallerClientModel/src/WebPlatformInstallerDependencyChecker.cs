@@ -13,7 +13,7 @@ namespace ContentInstallerClient.Model
         {
             if (installer == null)
             {
-                throw new ArgumentNullException("locator");
+                throw new ArgumentNullException("installer");
             }
 
             this.installer = installer;

@@ -40,7 +40,7 @@ namespace ContentInstallerClient.Controls
 
         public MainControl()
         {
-            this.Loaded += new RoutedEventHandler(MainViewControl_Loaded);
+            this.Loaded += new RoutedEventHandler(MainControl_Loaded);
         }
 
         public Control View 
@@ -308,7 +308,7 @@ namespace ContentInstallerClient.Controls
             }
         }
 
-        private void MainViewControl_Loaded(object sender, RoutedEventArgs e)
+        private void MainControl_Loaded(object sender, RoutedEventArgs e)
         {
             if (!DesignerProperties.GetIsInDesignMode(this))
             {

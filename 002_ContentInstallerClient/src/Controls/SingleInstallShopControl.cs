@@ -45,7 +45,7 @@ namespace ContentInstallerClient.Controls
 
         public SingleInstallShopControl()
         {
-            this.Loaded += new RoutedEventHandler(InstallSingleContentItemControl_Loaded);
+            this.Loaded += new RoutedEventHandler(SingleInstallShopControl_Loaded);
         }
 
         [System.ComponentModel.Category("Model")]
@@ -140,7 +140,7 @@ namespace ContentInstallerClient.Controls
             }
         }
 
-        private void InstallSingleContentItemControl_Loaded(object sender, RoutedEventArgs e)
+        private void SingleInstallShopControl_Loaded(object sender, RoutedEventArgs e)
         {
         }
     }
